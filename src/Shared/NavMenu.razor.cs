@@ -12,7 +12,6 @@ using Microsoft.JSInterop;
 using ROGCore.Common;
 using System.Net.Http.Json;
 using System.Text.Json;
-using ROGCore.Common.Extensions;
 
 namespace Analyses.WebUI.Shared
 {

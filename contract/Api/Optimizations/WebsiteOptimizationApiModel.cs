@@ -1,0 +1,5 @@
+namespace Analyses.Contract.Api.Optimizations;
+
+public class WebsiteOptimizationApiModel
+{
+}

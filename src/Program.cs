@@ -1,0 +1,51 @@
+using Analyses.WebUI;
+using Analyses.WebUI.Services;
+using Analyses.WebUI.Services.BackendApiClient;
+using Blazored.LocalStorage;
+using Blazored.Modal.Services;
+using Blazored.Toast;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
+using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
+using ROGCore.Blazor.Common.Infrastructure;
+using SolroMex.Blazor.Common.Authentication;
+
+var builder = WebAssemblyHostBuilder.CreateDefault(args);
+builder.RootComponents.Add<App>("#app");
+builder.RootComponents.Add<HeadOutlet>("head::after");
+
+// The backend client attaches the signed-in user's access token to every call.
+var backendApiUrl = builder.Configuration["BackendApi:BaseUrl"]!;
+builder.Services.AddHttpClient("BackendApi", client => client.BaseAddress = new Uri(backendApiUrl))
+    .AddHttpMessageHandler(services => services.GetRequiredService<AuthorizationMessageHandler>()
+        .ConfigureHandler(authorizedUrls: new[] { backendApiUrl }));
+builder.Services.AddScoped(services => services.GetRequiredService<IHttpClientFactory>().CreateClient("BackendApi"));
+builder.Services.AddAnalysesServices();
+
+// Auth0 sends the user's roles as one claim holding an array; the factory splits it into one
+// role claim per value.
+builder.Services.AddOidcAuthentication(options =>
+{
+    builder.Configuration.Bind("Auth0", options.ProviderOptions);
+    options.ProviderOptions.ResponseType = "code";
+    options.UserOptions.RoleClaim = "role";
+}).AddAccountClaimsPrincipalFactory<ArrayClaimsPrincipalFactory<RemoteUserAccount>>();
+
+await builder.Build().RunAsync();
+
+public static class AnalysesServiceCollectionExtensions
+{
+    /// <summary>
+    /// Registers what the pages inject besides the backend HttpClient and the sign-in.
+    /// </summary>
+    public static IServiceCollection AddAnalysesServices(this IServiceCollection services)
+    {
+        services.AddScoped<IApiGateway, BackendApiGateway>();
+        services.AddScoped<BackendApiService>();
+        services.AddScoped<IModalService, ModalService>();
+        services.AddBlazoredToast();
+        services.AddBlazoredLocalStorage();
+        services.AddLocalization(options => options.ResourcesPath = "Resources");
+        return services;
+    }
+}
