@@ -546,7 +546,10 @@ public class AnalysisTopBar : ComponentBase
         // A page is appended only if its id is not already in the list, so adding an existing URL
         // twice does not duplicate the row. The input is cleared afterwards, whatever the outcome.
         if (pageResult != null && Website!.Pages.All(x => x.Id != pageResult.Id))
+        {
             Website!.Pages.Add(pageResult);
+            await OnWebsiteUpdated.InvokeAsync(Website);
+        }
         
         AddPageInput = new AddPageInputForm();
     }

@@ -79,6 +79,20 @@ namespace Analyses.WebUI.Components
             return Task.CompletedTask;
         }
 
+        /// <summary>
+        /// Restarts a finished analysis, as the top bar does; on success the card shows the
+        /// returned analysis.
+        /// </summary>
+        private async Task Restart()
+        {
+            var result = await _backendApiService.PutAsync<KeyPhraseAnalysisApiModel>($"KeyPhraseAnalyses/{Model.Id}/Restart");
+            if (result != null)
+            {
+                Model = result;
+                _toastService.ShowSuccess(Text("Toast.Success"));
+            }
+        }
+
         private string Text(string key) => _localizer[key];
 
         #endregion Methods
@@ -237,8 +251,13 @@ namespace Analyses.WebUI.Components
                 builder.CloseElement();
                 if (Model.State.Index == (int)KeyPhraseAnalysisState.Finished)
                 {
-                    // This button is plain text with no click handler.
-                    AddTextElement(builder, 47, "button", "btn btn-secondary btn-sm", Text("KeyPhraseAnalysesOverviewElement.Restart"));
+                    builder.OpenRegion(47);
+                    builder.OpenElement(0, "button");
+                    builder.AddAttribute(1, "class", "btn btn-secondary btn-sm");
+                    builder.AddAttribute(2, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Restart));
+                    builder.AddContent(3, Text("KeyPhraseAnalysesOverviewElement.Restart"));
+                    builder.CloseElement();
+                    builder.CloseRegion();
                 }
             }
             builder.CloseElement();

@@ -254,6 +254,7 @@ public class AnalysisFiltering : ComponentBase
             builder.AddAttribute(13, "KeyPhraseAnalysis", KeyPhraseAnalysis);
             builder.AddAttribute(14, "Website", Website);
             builder.AddAttribute(15, "OnAnalysisUpdated", EventCallback.Factory.Create<KeyPhraseAnalysisApiModel>(this, UpdateKeyPhraseAnalysis));
+            builder.AddAttribute(85, "OnWebsiteUpdated", EventCallback.Factory.Create<WebsiteDetailApiModel>(this, website => Website = website));
             builder.CloseComponent();
 
             builder.OpenElement(16, "div");

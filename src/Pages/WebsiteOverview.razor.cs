@@ -48,9 +48,8 @@ namespace Analyses.WebUI.Pages
                 if (string.IsNullOrEmpty(PartnerSearch))
                     return Partners;
 
-                // Throws if any partner has a null Name while a search term is set, although the
-                // list rendering below tolerates empty names.
-                return Partners?.Where(x => x.Name.Contains(PartnerSearch)).ToList();
+                // A partner without a name does not match any search term.
+                return Partners?.Where(x => x.Name != null && x.Name.Contains(PartnerSearch)).ToList();
             }
         }
 
@@ -133,9 +132,8 @@ namespace Analyses.WebUI.Pages
             WebsiteSearch = searchTerm;
 
             await _localStorageService.SetItemAsStringAsync(SearchedWebsiteTermKey, searchTerm);
-            // The term goes into the query string as typed, so characters such as & or # change
-            // the request.
-            WebsitesPage = await _backendApiService.GetAsync<ApiPageModel<List<WebsiteOverviewApiModel>>>($"websites?pageSize=200&search={searchTerm}");
+            // The term is escaped, so characters such as & or # stay part of it.
+            WebsitesPage = await _backendApiService.GetAsync<ApiPageModel<List<WebsiteOverviewApiModel>>>($"websites?pageSize=200&search={Uri.EscapeDataString(searchTerm)}");
 
             // If any result belongs to a partner other than the selected one, the selection is
             // dropped so the list no longer highlights a partner that does not match what is
