@@ -5,6 +5,7 @@ using Blazored.Modal;
 using Bunit.TestDoubles;
 using Blazored.Toast;
 using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Analyses.WebUI.Tests;
@@ -45,7 +46,9 @@ public abstract class AppTestContext : BunitContext
     {
         CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("en");
         JSInterop.Mode = JSRuntimeMode.Loose;
-        Services.AddAnalysesServices();
+        var configuration = new ConfigurationBuilder().AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appsettings.json")).Build();
+        Services.AddSingleton<IConfiguration>(configuration);
+        Services.AddAnalysesServices(configuration);
         Services.AddScoped(_ => new HttpClient(Backend) { BaseAddress = new Uri("http://backend.test/") });
         Auth = AddAuthorization();
     }
@@ -54,19 +57,20 @@ public abstract class AppTestContext : BunitContext
 
     protected BunitAuthorizationContext Auth { get; }
 
+    /// <summary>Rendered on first use; SignIn and RenderInApp use it before the page renders.</summary>
     protected IRenderedComponent<BlazoredToasts> Toasts => _toasts ??= Render<BlazoredToasts>();
     private IRenderedComponent<BlazoredToasts>? _toasts;
 
     protected void SignIn(string authId, params string[] roles)
     {
         Auth.SetAuthorized(authId);
-        Auth.SetClaims(new System.Security.Claims.Claim("sub", authId));
         Auth.SetRoles(roles);
+        Auth.SetClaims(new System.Security.Claims.Claim("sub", authId));
+        _ = Toasts;
     }
 
     /// <summary>
-    /// Renders the component inside the app's modal container, as App does, with the toasts
-    /// beside it.
+    /// Renders the component inside the app's modal container, as App does.
     /// </summary>
     protected IRenderedComponent<CascadingBlazoredModal> RenderInApp<TComponent>(Action<ComponentParameterCollectionBuilder<TComponent>>? parameters = null)
         where TComponent : IComponent
