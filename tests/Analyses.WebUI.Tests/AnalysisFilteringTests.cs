@@ -48,6 +48,17 @@ public class AnalysisFilteringTests : AppTestContext
     }
 
     [Fact]
+    public void The_pages_of_a_finished_analysis_are_read_only()
+    {
+        var finished = _analysis.With(Finished);
+        Backend.Answer($"GET KeyPhraseAnalyses/{_analysis.Id}", finished);
+
+        var page = RenderPage();
+
+        Assert.All(page.FindAll(".card.mt-1 button"), button => Assert.True(button.HasAttribute("disabled")));
+    }
+
+    [Fact]
     public void Exclude_texts_are_restored_stored_and_removed_under_the_analysis_key()
     {
         var key = $"Excludes-{_analysis.Id}";

@@ -36,12 +36,15 @@ public class AnalysisKeyPhrasesTests : AppTestContext
     }
 
     [Fact]
-    public void After_an_approval_through_the_modal_the_page_shows_the_finished_view()
+    public void The_reviewer_may_enable_editing_and_after_an_approval_through_the_modal_the_page_shows_the_finished_view()
     {
         var analysis = Sample.Analysis(WaitingForApproval);
         Backend.Answer($"PUT KeyPhraseAnalyses/{analysis.Id}/approve", analysis.With(Finished));
         var page = RenderPage(analysis);
 
+        page.FindAll("button").Single(button => button.TextContent == "Enable editing").Click();
+        Assert.False(page.FindComponent<AnalysisTopBar>().Instance.IsReadOnly);
+        Assert.Contains("Lock editing", page.Find(".sticky-box").TextContent);
         page.FindAll("button").Single(button => button.TextContent == "Approve").Click();
         page.Find(".blazored-modal button.btn-primary").Click();
 

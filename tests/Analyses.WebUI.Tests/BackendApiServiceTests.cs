@@ -9,7 +9,7 @@ namespace Analyses.WebUI.Tests;
 public class BackendApiServiceTests : AppTestContext
 {
     [Fact]
-    public async Task A_success_returns_the_body_and_a_failure_returns_default_with_the_servers_message_as_toast()
+    public async Task A_success_returns_the_body_and_a_failure_returns_default_with_the_servers_message_or_the_status_as_toast()
     {
         var service = Services.GetRequiredService<BackendApiService>();
         _ = Toasts;
@@ -18,9 +18,11 @@ public class BackendApiServiceTests : AppTestContext
 
         var users = await service.GetAsync<List<UserApiModel>>("Users");
         var settings = await service.GetAsync<SystemSettingsApiModel>("systemSettings");
+        await service.DeleteAsync("systemSettings/GenericAnchorTemplate/unknown");
 
         Assert.Equal("Anna", Assert.Single(users).Name);
         Assert.Null(settings);
         Toasts.WaitForAssertion(() => Assert.Contains("Settings are locked", Toasts.Markup));
+        Toasts.WaitForAssertion(() => Assert.Contains("404 Not Found", Toasts.Markup));
     }
 }
