@@ -3,7 +3,6 @@
 // with the whole changed object. The keyword-volume service is not rebuilt: the seed holds its
 // table of phrase to monthly volume. The crawler is not rebuilt: a crawl request only sets the
 // website's progress back to 0.
-using System.Text.Json;
 using Analyses.Contract.Api.KeyPhraseAnalyses;
 using Analyses.Contract.Api.Optimizations;
 using Analyses.Contract.Api.Optimizations.Rules;
@@ -167,7 +166,7 @@ public static class Api
         api.MapGet("websiteOptimizations/rules", () => rules);
         api.MapPut("optimizations/rules/titleTagRules", (UpdateTitleTagRulesApiModel input) =>
         {
-            rules.TitleTagRules = Copy<TitleTagRulesApiModel>(input);
+            rules.TitleTagRules = input;
             return rules;
         });
         api.MapPut("optimizations/rules/metaDescriptionRules", (UpdateMetaDescriptionRulesApiModel input) =>
@@ -177,12 +176,12 @@ public static class Api
         });
         api.MapPut("optimizations/rules/onPageRules", (UpdateOnPageRulesApiModel input) =>
         {
-            rules.OnPageRules = Copy<OnPageRulesApiModel>(input);
+            rules.OnPageRules = input;
             return rules;
         });
         api.MapPut("optimizations/rules/linkBuildingRules", (UpdateLinkBuildingRulesApiModel input) =>
         {
-            rules.LinkBuildingRules = Copy<LinkBuildingRulesApiModel>(input);
+            rules.LinkBuildingRules = input;
             return rules;
         });
 
@@ -211,7 +210,4 @@ public static class Api
                 templates.RemoveAll(template => template.Id == id) > 0 ? Results.Ok(settings) : Refused(404, "There is no such template."));
         }
     }
-
-    /// <summary>Copies the members that two models share by name.</summary>
-    private static T Copy<T>(object from) => JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(from))!;
 }

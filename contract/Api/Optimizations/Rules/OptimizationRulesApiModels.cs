@@ -44,11 +44,11 @@ public class LinkBuildingRulesApiModel
     public int BottomRankPageTwo { get; set; }
 }
 
-public class UpdateTitleTagRulesApiModel
+/// <summary>
+/// Saving title tag, on-page or link building rules sends the members of the rules themselves.
+/// </summary>
+public class UpdateTitleTagRulesApiModel : TitleTagRulesApiModel
 {
-    public int MaxWidthPixels { get; set; }
-    public int MinWidthPixels { get; set; }
-    public double MaxPercentOfFullTextForKeyPhrases { get; set; }
 }
 
 public class UpdateMetaDescriptionRulesApiModel
@@ -57,24 +57,10 @@ public class UpdateMetaDescriptionRulesApiModel
     public int MinWidthInCharacters { get; set; }
 }
 
-public class UpdateOnPageRulesApiModel
+public class UpdateOnPageRulesApiModel : OnPageRulesApiModel
 {
-    public double KeyPhraseDensityPercent { get; set; }
-    public decimal LowBudgetThreshold { get; set; }
-    public int MaximumWordCountAtLowBudget { get; set; }
-    public int MinimumWordCount { get; set; }
-    public int MaximumWordCount { get; set; }
-    public int MaximumWordCountForFrontPage { get; set; }
-    public int MaximumWordCountForProductPage { get; set; }
 }
 
-public class UpdateLinkBuildingRulesApiModel
+public class UpdateLinkBuildingRulesApiModel : LinkBuildingRulesApiModel
 {
-    public int BrandedAnchorPercent { get; set; }
-    public int ExactMatchAnchorPercent { get; set; }
-    public int GenericAnchorPercent { get; set; }
-    public int GenericKeyPhrasePercent { get; set; }
-    public int NakedAnchorPercent { get; set; }
-    public int TopRankPageTwo { get; set; }
-    public int BottomRankPageTwo { get; set; }
 }
