@@ -27,7 +27,7 @@ public class KeyPhraseAnalysisPageFilteringElement : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "div");
-        builder.AddAttribute(1, "class", "card mt-1 " + (IsIncluded ? "page-included" : "page-excluded"));
+        builder.AddAttribute(1, "class", "card mt-1");
         builder.OpenElement(2, "div");
         builder.AddAttribute(3, "class", "card-body d-flex justify-content-between");
 
@@ -39,7 +39,7 @@ public class KeyPhraseAnalysisPageFilteringElement : ComponentBase
         builder.CloseElement();
 
         builder.OpenElement(9, "span");
-        builder.AddAttribute(10, "class", "badge bg-secondary status-code");
+        builder.AddAttribute(10, "class", "badge bg-secondary");
         builder.AddContent(11, Page.StatusCode);
         builder.CloseElement();
 
