@@ -523,6 +523,8 @@ public class AnalysisTopBar : ComponentBase
                 await UpdateKeyPhraseAnalysis(assignedAnalysis);
                 _toastService.ShowSuccess(_localizer["Toast.UserAssigned"]);
             }
+            else
+                AssignUserForm.UserAuthId = KeyPhraseAnalysis.AssignedUser?.AuthId;
         }
     }
 

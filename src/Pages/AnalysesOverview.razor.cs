@@ -33,7 +33,7 @@ namespace Analyses.WebUI.Pages
         [Inject] private HttpClient _httpClient { get; set; }
 
         
-        private List<KeyPhraseAnalysisApiModel> KeyPhraseAnalyses { get; set; } = new();
+        private List<KeyPhraseAnalysisApiModel> KeyPhraseAnalyses { get; set; }
 
         public SelectValues SelectedValue { get; set; } = SelectValues.All;
         private string SearchText { get; set; } = null;
@@ -122,22 +122,21 @@ namespace Analyses.WebUI.Pages
         }
 
         [Parameter]
-        public int? PageNumber {get; set;} = null;
+        // The route's segment arrives as text: a typed constraint here would clash with the
+        // filtering page's /Analyses/{analysisId:guid}.
+        public string? PageNumber {get; set;} = null;
         protected override async Task OnInitializedAsync()
         {
             // A route without a page segment is treated as page 1.
-            if (!PageNumber.HasValue)
+            if (PageNumber == null)
             {
-                PageNumber = 1;
+                PageNumber = "1";
             }
 
             // GetFromJsonAsync throws on a non-success status code. The relative path resolves
             // against the HttpClient's BaseAddress. A null body leaves the list empty.
             var result = await _httpClient.GetFromJsonAsync<List<KeyPhraseAnalysisApiModel>>("KeyPhraseAnalyses");
-            if (result != null)
-            {
-                KeyPhraseAnalyses = result;
-            }
+            KeyPhraseAnalyses = result ?? new();
         }
 
         /// <summary>
@@ -171,6 +170,12 @@ namespace Analyses.WebUI.Pages
 
             if (canFilter || canReview)
             {
+                // Users with one role start at the first state their select offers, as All is not there.
+                if (!(canFilter && canReview) && SelectedValue == SelectValues.All)
+                {
+                    SelectedValue = canFilter ? SelectValues.New : SelectValues.ReadyForSpecialist;
+                }
+
                 builder.OpenElement(9, "div");
                 builder.AddAttribute(10, "class", "row");
                 builder.OpenElement(11, "div");
@@ -237,9 +242,8 @@ namespace Analyses.WebUI.Pages
             builder.CloseElement();
             builder.AddMarkupContent(39, "\n\n            <hr>");
 
-            // The loader stands in until at least one analysis is present. A null or empty
-            // response from the initial load therefore keeps the loader showing.
-            if (KeyPhraseAnalyses.Count == 0)
+            // The loader stands in until the initial load has finished.
+            if (KeyPhraseAnalyses == null)
             {
                 builder.OpenComponent<Loader>(40);
                 builder.CloseComponent();

@@ -64,6 +64,12 @@ public class AnalysisFiltering : ComponentBase
         var analysisResult = await _httpClient.GetFromJsonAsync<KeyPhraseAnalysisApiModel>("KeyPhraseAnalyses/" + AnalysisId.ToString());
         if (analysisResult is not null)
         {
+            // Another analysis in the same page instance gets its own stored list.
+            if (KeyPhraseAnalysis?.Id != analysisResult.Id)
+            {
+                ExcludeTexts = new();
+                _hasRenderedExcludes = false;
+            }
             UpdateKeyPhraseAnalysis(analysisResult);
 
             // The website id comes from the loaded analysis, so this request must follow the
@@ -83,7 +89,7 @@ public class AnalysisFiltering : ComponentBase
     {
         var storedItems = await _localStorageService.GetItemAsync<List<string>>(ExcludedTextsStorageKey());
 
-        // The flag makes the stored list apply only once. StateHasChanged triggers another render,
+        // The flag makes the stored list apply only once per analysis. StateHasChanged triggers another render,
         // and this method runs again after it, so without the flag every render would reload the
         // list and render again. Until a stored list is found, storage is read after every render.
         if (storedItems is not null && !_hasRenderedExcludes)
@@ -111,6 +117,12 @@ public class AnalysisFiltering : ComponentBase
     #region Actions
     private async Task AddFilterText()
     {
+        // An empty text would hide every page, so it is not added.
+        if (string.IsNullOrEmpty(ExcludeInput.Text))
+        {
+            return;
+        }
+
         // The whole list is saved after every change, so storage always mirrors ExcludeTexts.
         ExcludeTexts.Add(ExcludeInput.Text!);
 
@@ -194,7 +206,7 @@ public class AnalysisFiltering : ComponentBase
 
         if (result is not null)
         {
-            KeyPhraseAnalysis = result;
+            UpdateKeyPhraseAnalysis(result);
         }
     }
     #endregion

@@ -56,7 +56,7 @@ namespace Analyses.WebUI.Pages
 
         protected override async Task OnInitializedAsync()
         {
-            var ruleDetails = await _backendApiService.GetAsync<OptimizationRulesApiModel>("websiteOptimizations/rules");
+            var ruleDetails = await _backendApiService.GetAsync<OptimizationRulesApiModel>("optimizations/rules");
             if (ruleDetails != null)
             {
                 await UpdateUi(ruleDetails, true);

@@ -163,7 +163,7 @@ public static class Api
             return Results.Ok(new WebsiteOptimizationApiModel());
         }));
         var rules = store.OptimizationRules;
-        api.MapGet("websiteOptimizations/rules", () => rules);
+        api.MapGet("optimizations/rules", () => rules);
         api.MapPut("optimizations/rules/titleTagRules", (UpdateTitleTagRulesApiModel input) =>
         {
             rules.TitleTagRules = input;

@@ -1,13 +1,14 @@
 using Analyses.Contract.Api.KeyPhraseAnalyses;
 using Analyses.WebUI.Pages;
 using AngleSharp.Dom;
+using Microsoft.AspNetCore.Components;
 using static Analyses.Contract.Api.KeyPhraseAnalyses.KeyPhraseAnalysisState;
 
 namespace Analyses.WebUI.Tests;
 
 public class AnalysesOverviewTests : AppTestContext
 {
-    private static IEnumerable<string> Section(IRenderedComponent<AnalysesOverview> page, string heading) =>
+    private static IEnumerable<string> Section<TPage>(IRenderedComponent<TPage> page, string heading) where TPage : IComponent =>
         page.FindAll("h5").Single(element => element.TextContent == heading).NextElementSibling!
             .QuerySelectorAll("h5.card-title").Select(title => title.TextContent);
 
@@ -28,7 +29,8 @@ public class AnalysesOverviewTests : AppTestContext
         var page = Render<AnalysesOverview>();
         page.WaitForAssertion(() => Assert.Equal(new[] { "Mine" }, Section(page, "Assigned to you")));
 
-        Assert.Equal(new[] { "Open", "Taken", "Open Review" }, Section(page, "Unassigned"));
+        Assert.Equal(new[] { "Open" }, Section(page, "Unassigned"));
+        Assert.Equal(New.ToString(), page.Find("select").GetAttribute("value"));
         Assert.Equal(new[] { "New", "Ready for specialist" }, page.FindAll("option").Select(option => option.TextContent));
         page.Find("select").Change(ReadyForSpecialist.ToString());
         Assert.Equal(new[] { "Taken" }, Section(page, "Unassigned"));
@@ -44,8 +46,9 @@ public class AnalysesOverviewTests : AppTestContext
     {
         SignIn(Sample.Frederik.AuthId, "analysis:keyphraseanalysis:keyphrases");
         AnswerAnalyses();
+        Services.GetRequiredService<NavigationManager>().NavigateTo("/Analyses/2");
 
-        var page = Render<AnalysesOverview>();
+        var page = Render<App>();
         page.WaitForAssertion(() => Assert.Equal(new[] { "Open", "Open Review" }, Section(page, "Unassigned")));
 
         Assert.Empty(page.FindAll("select"));

@@ -68,6 +68,7 @@ public class AnalysisFilteringTests : AppTestContext
         page.WaitForAssertion(() => Assert.Equal(new[] { "/a", "/b", "/nyheder" }, ListedPages(page)));
         page.Find("input[placeholder='Hide pages whose URL contains…']").Change("NYHEDER");
         page.Find("input[placeholder='Hide pages whose URL contains…']").ParentElement!.Submit();
+        page.Find("input[placeholder='Hide pages whose URL contains…']").ParentElement!.Submit();
         Assert.Equal(new[] { "/a", "/b" }, ListedPages(page));
         page.FindAll("button.btn-outline-primary").Single(chip => chip.TextContent == "gammel").Click();
 

@@ -34,7 +34,7 @@ public class SettingsPagesTests : AppTestContext
     public void The_rules_load_into_the_forms_and_saving_one_card_sends_its_values_and_shows_the_answer()
     {
         SignIn("auth0|maria", "analysis:rules");
-        Backend.Answer("GET websiteOptimizations/rules", Rules(155));
+        Backend.Answer("GET optimizations/rules", Rules(155));
         Backend.Answer("PUT optimizations/rules/metaDescriptionRules", Rules(158));
 
         var page = Render<OptimizationRules>();
