@@ -68,24 +68,24 @@ public class AnalysisComment: ComponentBase
         // aborting.
         string comment = result.Data as string ?? "";
         
-        UpdateKeyPhraseAnalysisCommentApiModel updateKeyPhraseAnalysisCommentModal = new UpdateKeyPhraseAnalysisCommentApiModel
+        UpdateKeyPhraseAnalysisCommentApiModel updateKeyPhraseAnalysisCommentModel = new UpdateKeyPhraseAnalysisCommentApiModel
         {
             Comment = comment
         };
 
         // The local analysis is not changed here; the card shows the new comment only after the
         // parent applies the returned model and passes it back in.
-        KeyPhraseAnalysisApiModel? updatedKeyPhraseAnaylsis =
-            await _backendApiService.PutAsync<UpdateKeyPhraseAnalysisCommentApiModel, KeyPhraseAnalysisApiModel>($"KeyPhraseAnalyses/{KeyPhraseAnalysis.Id}/comment", updateKeyPhraseAnalysisCommentModal);
+        KeyPhraseAnalysisApiModel? updatedKeyPhraseAnalysis =
+            await _backendApiService.PutAsync<UpdateKeyPhraseAnalysisCommentApiModel, KeyPhraseAnalysisApiModel>($"KeyPhraseAnalyses/{KeyPhraseAnalysis.Id}/comment", updateKeyPhraseAnalysisCommentModel);
 
         // A null response ends the edit silently, with no toast and no callback to the parent.
-        if (updatedKeyPhraseAnaylsis is null)
+        if (updatedKeyPhraseAnalysis is null)
         {
             //fail
             return;
         }
 
-        await UpdateKeyPhraseAnalysis(updatedKeyPhraseAnaylsis);
+        await UpdateKeyPhraseAnalysis(updatedKeyPhraseAnalysis);
     }
 
     private async Task UpdateKeyPhraseAnalysis(KeyPhraseAnalysisApiModel keyPhraseAnalysis)

@@ -408,7 +408,7 @@ public class AnalysisTopBar : ComponentBase
             builder.CloseElement();
             builder.AddMarkupContent(181, "\n");
             builder.OpenElement(182, "button");
-            builder.AddAttribute(183, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, RemoveALlSuggestions));
+            builder.AddAttribute(183, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, RemoveAllSuggestions));
             builder.AddAttribute(184, "class", "btn btn-warning btn-sm");
             builder.AddAttribute(185, ScopeId);
             builder.AddContent(186, _localizer["TopBar.RemoveAllSuggestions"].Value);
@@ -707,7 +707,7 @@ public class AnalysisTopBar : ComponentBase
         }
     }
 
-    private async Task RemoveALlSuggestions()
+    private async Task RemoveAllSuggestions()
     {
         if(KeyPhraseAnalysis == null)
             return;

@@ -56,7 +56,7 @@ public class AnalysisFiltering : ComponentBase
     private string ExcludedTextsStorageKey() => "Excludes-" + (KeyPhraseAnalysis is not null ? KeyPhraseAnalysis.Id.ToString() : "DEFAULT");
     KeyPhraseAnalysisApiModel? KeyPhraseAnalysis { get; set; }
     WebsiteDetailApiModel? Website { get; set; }
-    private bool IsReadyOnly { get; set; } 
+    private bool IsReadOnly { get; set; } 
     #endregion
     #region Lifecycle methods
     protected override async Task OnParametersSetAsync()
@@ -110,7 +110,7 @@ public class AnalysisFiltering : ComponentBase
 
         // Pages are read-only exactly when the state index is 3. Replacing the analysis through
         // this method keeps the flag in step with the state.
-        IsReadyOnly = KeyPhraseAnalysis.State.Index == 3;
+        IsReadOnly = KeyPhraseAnalysis.State.Index == 3;
     }
 
     #endregion
@@ -379,7 +379,7 @@ public class AnalysisFiltering : ComponentBase
                 builder.AddAttribute(80, "OnExcludeClick", EventCallback.Factory.Create<Guid>(this, Exclude));
                 builder.AddAttribute(81, "OnIncludeClick", EventCallback.Factory.Create<Guid>(this, Include));
                 builder.AddAttribute(82, "IsIncluded", IsIncluded(page.Id));
-                builder.AddAttribute(83, "IsReadOnly", IsReadyOnly);
+                builder.AddAttribute(83, "IsReadOnly", IsReadOnly);
                 builder.AddAttribute(84, "AnalysisState", KeyPhraseAnalysis.State);
                 builder.CloseComponent();
             }

@@ -48,9 +48,9 @@ namespace Analyses.WebUI.Pages
             ReportDetails();
         }
 
-        void UpdateReport(WebsiteReportApiModel WebsiteReport)
+        void UpdateReport(WebsiteReportApiModel websiteReport)
         {
-            Report = WebsiteReport;
+            Report = websiteReport;
         }
 
         /// <summary>
@@ -62,9 +62,9 @@ namespace Analyses.WebUI.Pages
             if ((Report != null) && (Report.PageReports != null))
             {
                 pageReportsList.Clear();
-                foreach (PageReportApiModel PageReports in Report.PageReports)
+                foreach (PageReportApiModel pageReport in Report.PageReports)
                 {
-                    pageReportsList.Add(PageReports);
+                    pageReportsList.Add(pageReport);
                 }
             }
         }
