@@ -139,9 +139,9 @@ public class AnalysisTopBar : ComponentBase
         builder.AddAttribute(20, "class", "col-3");
         builder.AddAttribute(21, ScopeId);
         // The assignee can be changed only by users in the filtering or review role, and not while
-        // the state index is 3. State 3 is the only state in which Restart is offered.
+        // the analysis is finished, the only state in which Restart is offered.
         var canAssignUser = (user.IsInRole("analysis:keyphraseanalysis:filtering") || user.IsInRole("analysis:keyphraseanalysis:review"))
-                            && stateIndex != 3;
+                            && stateIndex != (int)KeyPhraseAnalysisState.Finished;
         if (canAssignUser)
         {
             builder.OpenComponent<EditForm>(22);
@@ -188,8 +188,8 @@ public class AnalysisTopBar : ComponentBase
         builder.OpenElement(43, "div");
         builder.AddAttribute(44, "class", "col-3");
         builder.AddAttribute(45, ScopeId);
-        // The link to the key-phrase view appears only after the analysis has left state 0.
-        if (stateIndex > 0 && TopBarView == TopBarView.Filtering)
+        // The link to the key-phrase view appears only after the analysis has left the New state.
+        if (stateIndex > (int)KeyPhraseAnalysisState.New && TopBarView == TopBarView.Filtering)
         {
             builder.OpenElement(46, "a");
             builder.AddAttribute(47, "href", $"Analysis/{KeyPhraseAnalysis.Id}/keyPhrases");
@@ -213,10 +213,10 @@ public class AnalysisTopBar : ComponentBase
         builder.OpenElement(57, "div");
         builder.AddAttribute(58, "class", "col-3");
         builder.AddAttribute(59, ScopeId);
-        // Only one state-transition control is shown at a time. State 0 offers "ready for
-        // specialist", state 1 offers "send to approval" (key-phrasing view only), state 2 offers
-        // approve or decline to reviewers, and state 3 offers restart.
-        if (stateIndex == 0)
+        // Only one state-transition control is shown at a time. New offers "ready for specialist",
+        // ReadyForSpecialist offers "send to approval" (key-phrasing view only), WaitingForApproval
+        // offers approve or decline to reviewers, and Finished offers restart.
+        if (stateIndex == (int)KeyPhraseAnalysisState.New)
         {
             builder.OpenElement(60, "button");
             builder.AddAttribute(61, "type", "button");
@@ -226,7 +226,7 @@ public class AnalysisTopBar : ComponentBase
             builder.AddContent(65, _localizer["TopBar.MarkReadyForSpecialist"].Value);
             builder.CloseElement();
         }
-        if (stateIndex == 1 && TopBarView == TopBarView.KeyPhrasing)
+        if (stateIndex == (int)KeyPhraseAnalysisState.ReadyForSpecialist && TopBarView == TopBarView.KeyPhrasing)
         {
             builder.OpenElement(66, "button");
             builder.AddAttribute(67, "type", "button");
@@ -236,7 +236,7 @@ public class AnalysisTopBar : ComponentBase
             builder.AddContent(71, _localizer["TopBar.SendToApproval"].Value);
             builder.CloseElement();
         }
-        if (stateIndex == 2 && user.IsInRole("analysis:keyphraseanalysis:review"))
+        if (stateIndex == (int)KeyPhraseAnalysisState.WaitingForApproval && user.IsInRole("analysis:keyphraseanalysis:review"))
         {
             builder.OpenElement(72, "div");
             builder.AddAttribute(73, "class", "btn-group");
@@ -257,7 +257,7 @@ public class AnalysisTopBar : ComponentBase
             builder.CloseElement();
             builder.CloseElement();
         }
-        if (stateIndex == 3
+        if (stateIndex == (int)KeyPhraseAnalysisState.Finished
             && (user.IsInRole("analysis:keyphraseanalysis:review") || user.IsInRole("analysis:keyphraseanalysis:filtering")))
         {
             builder.OpenElement(87, "button");
@@ -358,9 +358,9 @@ public class AnalysisTopBar : ComponentBase
             builder.AddAttribute(146, "class", "btn-group");
             builder.AddAttribute(147, "role", "group");
             builder.AddAttribute(148, ScopeId);
-            // Removing all pages is offered only in state 0. Crawling is offered in the filtering
-            // view whatever the state.
-            if (stateIndex == 0)
+            // Removing all pages is offered only in the New state. Crawling is offered in the
+            // filtering view whatever the state.
+            if (stateIndex == (int)KeyPhraseAnalysisState.New)
             {
                 builder.OpenElement(149, "button");
                 builder.AddAttribute(150, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, RequestRemoveAllPagesModal));

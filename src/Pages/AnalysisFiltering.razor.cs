@@ -108,9 +108,9 @@ public class AnalysisFiltering : ComponentBase
     {
         KeyPhraseAnalysis = analysis;
 
-        // Pages are read-only exactly when the state index is 3. Replacing the analysis through
+        // Pages are read-only exactly when the analysis is finished. Replacing the analysis through
         // this method keeps the flag in step with the state.
-        IsReadOnly = KeyPhraseAnalysis.State.Index == 3;
+        IsReadOnly = KeyPhraseAnalysis.State.Index == (int)KeyPhraseAnalysisState.Finished;
     }
 
     #endregion
