@@ -193,7 +193,7 @@ namespace Analyses.WebUI.Pages
                 if (canFilter && canReview)
                 {
                     builder.OpenElement(17, "option");
-                    builder.AddAttribute(18, "value", (object)SelectValues.All);
+                    builder.AddAttribute(18, "value", SelectValues.All);
                     builder.AddContent(19, _localizer["AnalysesOverview.Select." + SelectValues.All].Value);
                     builder.CloseElement();
                 }
@@ -201,20 +201,20 @@ namespace Analyses.WebUI.Pages
                 if (canFilter)
                 {
                     builder.OpenElement(20, "option");
-                    builder.AddAttribute(21, "value", (object)SelectValues.New);
+                    builder.AddAttribute(21, "value", SelectValues.New);
                     builder.AddContent(22, _localizer["AnalysesOverview.Select." + SelectValues.New].Value);
                     builder.CloseElement();
                 }
 
                 builder.OpenElement(23, "option");
-                builder.AddAttribute(24, "value", (object)SelectValues.ReadyForSpecialist);
+                builder.AddAttribute(24, "value", SelectValues.ReadyForSpecialist);
                 builder.AddContent(25, _localizer["AnalysesOverview.Select." + SelectValues.ReadyForSpecialist].Value);
                 builder.CloseElement();
 
                 if (canReview)
                 {
                     builder.OpenElement(26, "option");
-                    builder.AddAttribute(27, "value", (object)SelectValues.WaitingForApproval);
+                    builder.AddAttribute(27, "value", SelectValues.WaitingForApproval);
                     builder.AddContent(28, _localizer["AnalysesOverview.Select." + SelectValues.WaitingForApproval].Value);
                     builder.CloseElement();
                 }

@@ -263,7 +263,7 @@ namespace Analyses.WebUI.Pages
             builder.AddAttribute(7, "class", "card-title");
             // Looks up "<prefix>.Title". A missing key still renders, because the localizer falls
             // back to showing the key itself.
-            builder.AddContent(8, (string)_localizer[$"{localizationPrefix}.Title"]);
+            builder.AddContent(8, _localizer[$"{localizationPrefix}.Title"].Value);
             builder.CloseElement();
 
             builder.OpenComponent<EditForm>(9);
@@ -280,7 +280,7 @@ namespace Analyses.WebUI.Pages
                 form.OpenElement(14, "button");
                 form.AddAttribute(15, "class", "btn btn-primary");
                 form.AddAttribute(16, "type", "submit");
-                form.AddContent(17, (string)_localizer[$"{localizationPrefix}.Submit"]);
+                form.AddContent(17, _localizer[$"{localizationPrefix}.Submit"].Value);
                 form.CloseElement();
             }));
             builder.CloseComponent();
@@ -307,7 +307,7 @@ namespace Analyses.WebUI.Pages
             builder.AddAttribute(1, "class", "mb-3");
 
             builder.OpenElement(2, "label");
-            builder.AddContent(3, (string)_localizer[labelKey]);
+            builder.AddContent(3, _localizer[labelKey].Value);
             builder.CloseElement();
 
             builder.OpenComponent<InputNumber<TValue>>(4);

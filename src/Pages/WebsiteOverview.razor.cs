@@ -70,8 +70,7 @@ namespace Analyses.WebUI.Pages
             // A missing key comes back as Guid.Empty, which is treated below as no saved
             // selection.
             var selectedPartnerId = await _localStorageService.GetItemAsync<Guid>(SelectedPartnerKey);
-            var partnerSearchTerm = await _localStorageService.GetItemAsync<string>(SearchedPartnerTermKey);
-            PartnerSearch = partnerSearchTerm;
+            PartnerSearch = await _localStorageService.GetItemAsync<string>(SearchedPartnerTermKey);
             var websiteSearchTerm = await _localStorageService.GetItemAsync<string>(SearchedWebsiteTermKey);
             // Runs the website search before the partner list loads, so SelectedPartnerId is still
             // null here and any result clears the stored partner key.
