@@ -91,7 +91,8 @@ public class AnalysisFiltering : ComponentBase
 
         // The flag makes the stored list apply only once per analysis. StateHasChanged triggers
         // another render, and this method runs again after it, so without the flag every render
-        // would reload the list and render again. Until a stored list is found, storage is read after every render.
+        // would reload the list and render again. Until a stored list is found, storage is read
+        // after every render.
         if (storedItems is not null && !_hasRenderedExcludes)
         {
             // The stored list instance becomes the working list, and later adds and removes write
